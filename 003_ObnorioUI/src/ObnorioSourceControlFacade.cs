@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.TeamFoundation.Client;
+using Microsoft.TeamFoundation.VersionControl.Client;
+using Obnorio.UI.Interfaces;
+
+namespace Obnorio.UI
+{
+    /// <summary>
+    /// The version control calls of the commands: the workspace that maps a local path, its pending
+    /// changes, and undoing them once the user confirms.
+    /// </summary>
+    public class ObnorioSourceControlFacade
+    {
+        public Workspace GetWorkspace(string localPath)
+        {
+            WorkspaceInfo info = Workstation.Current.GetLocalWorkspaceInfo(localPath);
+
+            if (info == null)
+            {
+                throw new InvalidOperationException(string.Format("No workspace maps this path ({0}).", localPath));
+            }
+
+            return info.GetWorkspace(TeamFoundationServerFactory.GetServer(info.ServerUri.ToString()));
+        }
+
+        public IList<IPendingChangeInfo> GetPendingChanges(string localPath, RecursionType recursion)
+        {
+            return GetWorkspace(localPath).GetPendingChanges(localPath, recursion)
+                .Select(change => (IPendingChangeInfo)new PendingChangeInfo(change)).ToList();
+        }
+
+        /// <summary>
+        /// Fills the changes under every path to query and asks for them to be undone; nothing is
+        /// undone until the view confirms.
+        /// </summary>
+        public void Undo(IPendingChanges pendingChanges)
+        {
+            List<IPendingChangeInfo> changes = new List<IPendingChangeInfo>();
+
+            foreach (string localPath in pendingChanges.LocalPathsToQuery)
+            {
+                changes.AddRange(GetPendingChanges(localPath, RecursionType.Full));
+            }
+
+            pendingChanges.Changes = changes;
+
+            pendingChanges.ConfirmOperation = true;
+            pendingChanges.ConfirmMessage = string.Format("Undo these {0} pending changes?", pendingChanges.Changes.Count);
+            pendingChanges.CommandToRunIfOperationIsConfirmed = UndoConfirmed;
+        }
+
+        private void UndoConfirmed(IPendingChanges pendingChanges, bool confirmed)
+        {
+            if (confirmed == false)
+            {
+                return;
+            }
+
+            PendingChange[] changes = pendingChanges.Changes.Select(change => change.Change).ToArray();
+
+            foreach (string localPath in pendingChanges.LocalPathsToQuery)
+            {
+                GetWorkspace(localPath).Undo(changes);
+            }
+        }
+
+        public static byte[] GetMD5HashForString(string input, Encoding encoding)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return md5.ComputeHash(encoding.GetBytes(input));
+            }
+        }
+
+        /// <summary>
+        /// The bytes as lower-case hex.
+        /// </summary>
+        public static string ConvertByteArrayToString(byte[] bytes)
+        {
+            StringBuilder builder = new StringBuilder();
+
+            foreach (byte b in bytes)
+            {
+                builder.Append(b.ToString("x2"));
+            }
+
+            return builder.ToString();
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Microsoft.TeamFoundation.WorkItemTracking.Client;
+using Obnorio.Business;
+using Obnorio.UI.QueryAnalyzer;
+using Xunit;
+
+namespace Obnorio.Tests
+{
+    /// <summary>
+    /// The link editor as its owner window opens it, with work items of the stand-in store.
+    /// </summary>
+    public class LinkEditorTests
+    {
+        private static WorkItem Load(int id)
+        {
+            return new TfsUtility("tfs01").WorkItemStore.GetWorkItem(id);
+        }
+
+        private static T Find<T>(Control parent, string text = null) where T : Control
+        {
+            return parent.Controls.OfType<T>().First(control => text == null || control.Text == text);
+        }
+
+        [Fact]
+        public void SaveLinksLinksEachTargetNotYetLinkedOnce()
+        {
+            TestEnvironment.Prepare();
+
+            using (LinkEditor editor = new LinkEditor())
+            {
+                editor.FromWorkItem = Load(1);
+                editor.AddLinkTarget(Load(2));
+                editor.AddLinkTarget(Load(3));
+                editor.Show();
+                Find<Button>(editor, "Save Links").PerformClick();
+
+                Assert.Equal(DialogResult.OK, editor.DialogResult);
+            }
+
+            string workItem1 = Regex.Match(TestEnvironment.ReadStore(), "<WorkItem id=\"1\".*?</WorkItem>", RegexOptions.Singleline).Value;
+            Assert.Equal(1, Regex.Matches(workItem1, "<RelatedLink id=\"2\"").Count);
+            Assert.Equal(1, Regex.Matches(workItem1, "<RelatedLink id=\"3\"").Count);
+        }
+
+        [Fact]
+        public void SourceIsNeverItsOwnTarget()
+        {
+            TestEnvironment.Prepare();
+
+            using (LinkEditor editor = new LinkEditor())
+            {
+                editor.FromWorkItem = Load(3);
+                editor.AddLinkTarget(editor.FromWorkItem);
+                editor.AddLinkTarget(Load(2));
+
+                Assert.Equal(new[] { "Hang (2)" }, Find<ListBox>(editor).Items.Cast<object>().Select(item => item.ToString()));
+            }
+        }
+    }
+}
