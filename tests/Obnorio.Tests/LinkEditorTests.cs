@@ -40,8 +40,8 @@ namespace Obnorio.Tests
             }
 
             string workItem1 = Regex.Match(TestEnvironment.ReadStore(), "<WorkItem id=\"1\".*?</WorkItem>", RegexOptions.Singleline).Value;
-            Assert.Equal(1, Regex.Matches(workItem1, "<RelatedLink id=\"2\"").Count);
-            Assert.Equal(1, Regex.Matches(workItem1, "<RelatedLink id=\"3\"").Count);
+            Assert.Equal(new[] { "2", "3" },
+                Regex.Matches(workItem1, "<RelatedLink id=\"(\\d+)\"").Cast<Match>().Select(link => link.Groups[1].Value));
         }
 
         [Fact]

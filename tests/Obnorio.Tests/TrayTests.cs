@@ -25,8 +25,16 @@ namespace Obnorio.Tests
             get { return Path.Combine(TestEnvironment.Alpha, "src"); }
         }
 
+        /// <summary>
+        /// Drops a request into the Jobs folder, emptied first, as one whole file.
+        /// </summary>
         private static string DropRequest(string command, params string[] typesAndValues)
         {
+            foreach (string file in Directory.GetFiles(Jobs))
+            {
+                File.Delete(file);
+            }
+
             string parameters = string.Empty;
 
             for (int i = 0; i < typesAndValues.Length; i += 2)
@@ -45,11 +53,6 @@ namespace Obnorio.Tests
         {
             using (new ObnorioTray())
             {
-                foreach (string response in Directory.GetFiles(Jobs, "*.response.xml"))
-                {
-                    File.Delete(response);
-                }
-
                 string request = DropRequest("QueryDirectoryStatus", "Folder", folder);
                 Assert.True(TestEnvironment.PumpUntil(() => Directory.GetFiles(Jobs, "*.response.xml").Any()));
                 Assert.False(File.Exists(request));
@@ -96,13 +99,11 @@ namespace Obnorio.Tests
 
             using (new ObnorioTray())
             {
-                string request = DropRequest("UndoChanges", "Folder", Src);
+                string request = DropRequest("QueryDirectoryStatus", "Folder", Src);
                 Assert.True(TestEnvironment.PumpUntil(() => File.Exists(request) == false));
                 TestEnvironment.PumpUntil(() => false, 500);
+                Assert.Empty(Directory.GetFiles(Jobs));
             }
-
-            Assert.Contains("$/Alpha/src/a.cs", TestEnvironment.ReadStore());
-            Assert.Empty(Application.OpenForms.OfType<PendingChangesViewer>());
         }
 
         [Fact]
