@@ -18,6 +18,7 @@ namespace Obnorio.UI
         private readonly FileSystemWatcher m_requestWatcher;
         private readonly ICommandRequestQueue m_requestQueue = new CommandRequestQueue();
         private readonly IObnorioCommandFactory m_commandFactory;
+        // Held for as long as the tray runs, so that its watcher keeps Workspaces.dat current.
         private readonly WorkspaceManager m_workspaceManager;
 
         public ObnorioTray()

@@ -18,8 +18,6 @@ namespace Microsoft.TeamFoundation.Server
 
     public class ProjectInfo
     {
-        public string Name { get; internal set; }
-
         public string Uri { get; internal set; }
     }
 
@@ -49,7 +47,7 @@ namespace Microsoft.TeamFoundation.Server
                 throw new ArgumentException(string.Format("Unknown team project ({0}).", projectName));
             }
 
-            return new ProjectInfo { Name = projectName, Uri = ProjectUriPrefix + projectName };
+            return new ProjectInfo { Uri = ProjectUriPrefix + projectName };
         }
 
         public NodeInfo[] ListStructures(string projectUri)

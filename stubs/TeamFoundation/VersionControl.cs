@@ -58,16 +58,16 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             RecursionType = recursionType;
         }
 
-        public string Item { get; private set; }
+        internal string Item { get; private set; }
 
-        public RecursionType RecursionType { get; private set; }
+        internal RecursionType RecursionType { get; private set; }
     }
 
     public class Item
     {
         public string ServerItem { get; internal set; }
 
-        public ItemType ItemType { get; internal set; }
+        internal ItemType ItemType { get; set; }
     }
 
     public class ItemSet
@@ -120,7 +120,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             m_element = element;
         }
 
-        public string Name
+        internal string Name
         {
             get { return m_element.GetAttribute("name"); }
         }
@@ -185,7 +185,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             VersionControlServer = server;
         }
 
-        public string Name
+        internal string Name
         {
             get { return m_info.Name; }
         }
@@ -195,11 +195,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string GetLocalItemForServerItem(string serverItem)
         {
             return m_info.ToLocalItem(serverItem);
-        }
-
-        public string GetServerItemForLocalItem(string localItem)
-        {
-            return m_info.ToServerItem(localItem);
         }
 
         public PendingChange[] GetPendingChanges(string item, RecursionType recursion)

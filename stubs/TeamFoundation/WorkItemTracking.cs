@@ -198,13 +198,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
     public class Field
     {
-        internal Field(string name, string referenceName)
+        internal Field(string referenceName)
         {
-            Name = name;
             ReferenceName = referenceName;
         }
-
-        public string Name { get; private set; }
 
         public string ReferenceName { get; private set; }
 
@@ -229,7 +226,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             if (Contains(referenceName) == false)
             {
-                m_fields.Add(new Field(referenceName, referenceName));
+                m_fields.Add(new Field(referenceName));
             }
 
             return this[referenceName];
@@ -281,7 +278,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
             foreach (FieldDefinition definition in type.FieldDefinitions)
             {
-                Fields.Add(new Field(definition.Name, definition.ReferenceName));
+                Fields.Add(new Field(definition.ReferenceName));
             }
         }
 
