@@ -69,6 +69,7 @@ namespace Microsoft.TeamFoundation.Server
         {
             XmlDocument nodes = new XmlDocument();
             nodes.LoadXml("<Nodes/>");
+            XmlDocument store = StandInStore.Load();
 
             foreach (string nodeUri in nodeUris)
             {
@@ -76,7 +77,7 @@ namespace Microsoft.TeamFoundation.Server
                 string projectName = parts[0];
                 string root = parts[1];
                 string structureType = root == "Area" ? "ProjectModelHierarchy" : "ProjectLifecycle";
-                XmlElement project = StandInStore.FindProject(StandInStore.Load(), m_server, projectName);
+                XmlElement project = StandInStore.FindProject(store, m_server, projectName);
 
                 XmlElement rootNode = AddNode(nodes.DocumentElement, nodeUri, root, ProjectUriPrefix + projectName,
                     "\\" + projectName + "\\" + root, projectName, structureType);

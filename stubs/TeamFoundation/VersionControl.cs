@@ -231,7 +231,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 }
             }
 
-            StandInStore.Save(store);
+            if (count > 0)
+            {
+                StandInStore.Save(store);
+            }
+
             return count;
         }
     }
