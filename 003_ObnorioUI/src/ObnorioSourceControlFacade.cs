@@ -29,43 +29,47 @@ namespace Obnorio.UI
 
         public IList<IPendingChangeInfo> GetPendingChanges(string localPath, RecursionType recursion)
         {
-            return GetWorkspace(localPath).GetPendingChanges(localPath, recursion)
-                .Select(change => (IPendingChangeInfo)new PendingChangeInfo(change)).ToList();
+            return Describe(GetWorkspace(localPath).GetPendingChanges(localPath, recursion));
         }
 
         /// <summary>
         /// Fills the changes under every path to query and asks for them to be undone; nothing is
-        /// undone until the view confirms.
+        /// undone until the view confirms. Each path's changes are then undone once, in the
+        /// workspace that they were read from.
         /// </summary>
         public void Undo(IPendingChanges pendingChanges)
         {
             List<IPendingChangeInfo> changes = new List<IPendingChangeInfo>();
+            List<Action> undoActions = new List<Action>();
 
             foreach (string localPath in pendingChanges.LocalPathsToQuery)
             {
-                changes.AddRange(GetPendingChanges(localPath, RecursionType.Full));
+                Workspace workspace = GetWorkspace(localPath);
+                PendingChange[] pathChanges = workspace.GetPendingChanges(localPath, RecursionType.Full);
+
+                if (pathChanges.Length > 0)
+                {
+                    changes.AddRange(Describe(pathChanges));
+                    undoActions.Add(() => workspace.Undo(pathChanges));
+                }
             }
 
             pendingChanges.Changes = changes;
 
             pendingChanges.ConfirmOperation = true;
             pendingChanges.ConfirmMessage = string.Format("Undo these {0} pending changes?", pendingChanges.Changes.Count);
-            pendingChanges.CommandToRunIfOperationIsConfirmed = UndoConfirmed;
+            pendingChanges.CommandToRunIfOperationIsConfirmed = delegate(IPendingChanges view, bool confirmed)
+            {
+                if (confirmed)
+                {
+                    undoActions.ForEach(undo => undo());
+                }
+            };
         }
 
-        private void UndoConfirmed(IPendingChanges pendingChanges, bool confirmed)
+        private static List<IPendingChangeInfo> Describe(IEnumerable<PendingChange> changes)
         {
-            if (confirmed == false)
-            {
-                return;
-            }
-
-            PendingChange[] changes = pendingChanges.Changes.Select(change => change.Change).ToArray();
-
-            foreach (string localPath in pendingChanges.LocalPathsToQuery)
-            {
-                GetWorkspace(localPath).Undo(changes);
-            }
+            return changes.Select(change => (IPendingChangeInfo)new PendingChangeInfo(change)).ToList();
         }
 
         public static byte[] GetMD5HashForString(string input, Encoding encoding)
