@@ -115,12 +115,16 @@ namespace Obnorio.Tests
                 TestEnvironment.Alpha, missing));
             string workspacesDat = Path.Combine(new ConfigurationUtility().GetObnorioLocalAppDataPath(), "Workspaces.dat");
 
+            // Watchers of earlier trays in this process may be rewriting the file at any moment.
+            Func<string, bool> listsOnly = folder =>
+                TestEnvironment.PumpUntil(() => TestEnvironment.Retry(() => File.ReadAllText(workspacesDat)) == folder + Environment.NewLine);
+
             using (new ObnorioTray())
             {
-                Assert.Equal(new[] { TestEnvironment.Alpha }, TestEnvironment.Retry(() => File.ReadAllLines(workspacesDat)));
+                Assert.True(listsOnly(TestEnvironment.Alpha));
 
                 TestEnvironment.WriteWorkspaces(string.Format("<Mapping serverPath='$/Alpha/src' localPath='{0}' />", Src));
-                Assert.True(TestEnvironment.PumpUntil(() => TestEnvironment.Retry(() => File.ReadAllText(workspacesDat)).Trim() == Src));
+                Assert.True(listsOnly(Src));
             }
         }
 
