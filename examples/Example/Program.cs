@@ -34,7 +34,8 @@ namespace Obnorio.Example
             if (command == "install")
             {
                 RunAtEndOfInstall installer = new RunAtEndOfInstall();
-                installer.Context = new InstallContext(null, new[] { "/run=" + args[1] });
+                installer.Context = new InstallContext();
+                installer.Context.Parameters["run"] = args[1];
                 Hashtable savedState = new Hashtable();
                 installer.Install(savedState);
                 installer.Commit(savedState);

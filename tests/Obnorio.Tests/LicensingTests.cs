@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Configuration.Install;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Security;
 using Obnorio.Business;
@@ -18,10 +20,11 @@ namespace Obnorio.Tests
     {
         private readonly ObnorioLicenseManager m_manager = new ObnorioLicenseManager();
 
-        private static void CommitInstall()
+        private static void CommitInstall(string run)
         {
             RunAtEndOfInstall installer = new RunAtEndOfInstall();
-            installer.Context = new InstallContext(null, new[] { "/run=" + System.IO.Path.Combine(TestEnvironment.Root, "none.exe") });
+            installer.Context = new InstallContext();
+            installer.Context.Parameters["run"] = run;
             Hashtable savedState = new Hashtable();
             installer.Install(savedState);
             installer.Commit(savedState);
@@ -33,13 +36,19 @@ namespace Obnorio.Tests
             TestEnvironment.Prepare(trialLicence: false);
             Assert.False(m_manager.LicenseExists());
 
-            CommitInstall();
+            // The program to start: a script that leaves a file behind.
+            string run = Path.Combine(TestEnvironment.Root, "run.sh"), started = Path.Combine(TestEnvironment.Root, "started");
+            File.WriteAllText(run, "#!/bin/sh\ntouch '" + started + "'\n");
+            Process.Start("chmod", "+x '" + run + "'").WaitForExit();
+
+            CommitInstall(run);
             ObnorioLicense licence = m_manager.LoadLicense();
             Assert.True(licence.IsValid);
             Assert.False(licence.IsPermanent);
             Assert.Equal(DateTime.Today.AddDays(30), licence.ExpireDate.Date);
+            Assert.True(TestEnvironment.PumpUntil(() => File.Exists(started)));
 
-            CommitInstall();
+            CommitInstall(Path.Combine(TestEnvironment.Root, "none.exe"));
             Assert.Equal(licence.Key, m_manager.LoadLicense().Key);
         }
 
