@@ -31,7 +31,7 @@ namespace Obnorio.Tests
         }
 
         [Fact]
-        public void InstallCommitCreatesATrialLicenceOnceAndKeepsIt()
+        public void InstallCommitCreatesATrialLicenceOnceAndStartsTheProgram()
         {
             TestEnvironment.Prepare(trialLicence: false);
             Assert.False(m_manager.LicenseExists());
