@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Security;
+using System.Threading;
 using Obnorio.Business;
 using Obnorio.Licensing;
 using Obnorio.StandIn;
@@ -46,7 +47,7 @@ namespace Obnorio.Tests
             Assert.True(licence.IsValid);
             Assert.False(licence.IsPermanent);
             Assert.Equal(DateTime.Today.AddDays(30), licence.ExpireDate.Date);
-            Assert.True(TestEnvironment.PumpUntil(() => File.Exists(started)));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(started), 15000));
 
             CommitInstall(Path.Combine(TestEnvironment.Root, "none.exe"));
             Assert.Equal(licence.Key, m_manager.LoadLicense().Key);

@@ -49,9 +49,18 @@ namespace Obnorio.Tests
             return request;
         }
 
+        /// <summary>
+        /// Starts a tray, again while the watchers of earlier trays in this process hold
+        /// Workspaces.dat, which the tray writes at start.
+        /// </summary>
+        private static ObnorioTray StartTray()
+        {
+            return TestEnvironment.Retry(() => new ObnorioTray());
+        }
+
         private static XmlElement RunFolderStatus(string folder)
         {
-            using (new ObnorioTray())
+            using (StartTray())
             {
                 string request = DropRequest("QueryDirectoryStatus", "Folder", folder);
                 Assert.True(TestEnvironment.PumpUntil(() => Directory.GetFiles(Jobs, "*.response.xml").Any()));
@@ -97,7 +106,7 @@ namespace Obnorio.Tests
         {
             TestEnvironment.Prepare(trialLicence: false);
 
-            using (new ObnorioTray())
+            using (StartTray())
             {
                 string request = DropRequest("QueryDirectoryStatus", "Folder", Src);
                 Assert.True(TestEnvironment.PumpUntil(() => File.Exists(request) == false));
@@ -119,7 +128,7 @@ namespace Obnorio.Tests
             Func<string, bool> listsOnly = folder =>
                 TestEnvironment.PumpUntil(() => TestEnvironment.Retry(() => File.ReadAllText(workspacesDat)) == folder + Environment.NewLine);
 
-            using (new ObnorioTray())
+            using (StartTray())
             {
                 Assert.True(listsOnly(TestEnvironment.Alpha));
 
@@ -136,7 +145,7 @@ namespace Obnorio.Tests
         {
             List<string> listed = null;
 
-            using (new ObnorioTray())
+            using (StartTray())
             using (Timer timer = new Timer { Interval = 100 })
             {
                 timer.Tick += delegate
