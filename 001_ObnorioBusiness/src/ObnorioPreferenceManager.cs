@@ -41,7 +41,8 @@ namespace Obnorio.Business
             // append.
             document.LoadXml("<WorkItemPreferences><Stencils/></WorkItemPreferences>");
 
-            // Save fails if the folder does not exist; this code does not create it.
+            // On a first run the folder does not exist yet, and Save needs it.
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             document.Save(fileName);
 
             return document;

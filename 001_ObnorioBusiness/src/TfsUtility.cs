@@ -174,9 +174,11 @@ namespace Obnorio.Business
             bool hasProtocol = false;
             bool hasPortNumber = false;
 
-            hasProtocol = serverName.StartsWith("http://");            
+            hasProtocol = serverName.StartsWith("http://") || serverName.StartsWith("https://");
 
-            hasPortNumber = serverName.Replace("http://", String.Empty).Contains(":");
+            // A trailing : with nothing after it counts as no port, so the default port is added.
+            hasPortNumber = serverName.Replace("https://", String.Empty).Replace("http://", String.Empty).Contains(":") &&
+                serverName.EndsWith(":") == false;
 
             if (hasPortNumber == true &&
                 serverName.EndsWith(":") == false)
@@ -211,7 +213,7 @@ namespace Obnorio.Business
                 }
                 if (hasPortNumber == false)
                 {
-                    serverNameFormatted = serverNameFormatted + ":8080";
+                    serverNameFormatted = serverNameFormatted.TrimEnd(':') + ":8080";
                 }
 
                 return serverNameFormatted;
@@ -335,8 +337,12 @@ namespace Obnorio.Business
         public WorkItemTypeInfo GetWorkItemTypeInfo(
             string projectName, string witName)
         {
-            // An unknown project name makes project null, and the loop below then throws.
             TeamProjectInfo project = GetTeamProject(projectName);
+
+            if (project == null)
+            {
+                return null;
+            }
 
             foreach (WorkItemTypeInfo wit in project.WorkItemTypes)
             {

@@ -46,11 +46,14 @@ namespace Obnorio.Business
                         // wait up to 15 seconds
                         webRequest.Timeout = 15000;
 
-                        // get the response
-                        HttpWebResponse webResponse = webRequest.GetResponse() as HttpWebResponse;
+                        string result;
 
-                        StreamReader responseStream = new StreamReader(webResponse.GetResponseStream());
-                        string result = responseStream.ReadToEnd();
+                        // get the response
+                        using (HttpWebResponse webResponse = webRequest.GetResponse() as HttpWebResponse)
+                        using (StreamReader responseStream = new StreamReader(webResponse.GetResponseStream()))
+                        {
+                            result = responseStream.ReadToEnd();
+                        }
 
                         XmlDocument document = new XmlDocument();
                         // With no resolver, external DTDs and entities in the reply are not

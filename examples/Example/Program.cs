@@ -58,10 +58,9 @@ namespace Obnorio.Example
 
         private static void CreateWorkItemFromStencil()
         {
-            // The installer's part: the folder that holds ObnorioConfig.xml, and the data folder.
+            // The installer's part: the folder that holds ObnorioConfig.xml.
             Registry.LocalMachine.CreateSubKey(ConfigurationUtility.RegistryKeyBdcConfiguration).SetValue(
                 ConfigurationUtility.RegistryValueConfigurationFile.ToUpper(), AppDomain.CurrentDomain.BaseDirectory);
-            System.IO.Directory.CreateDirectory(new ConfigurationUtility().GetObnorioLocalAppDataPath());
 
             StencilEditorFacade facade = new StencilEditorFacade();
             ExampleStencilEditor editor = new ExampleStencilEditor();

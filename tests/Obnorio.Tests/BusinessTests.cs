@@ -144,6 +144,23 @@ namespace Obnorio.Tests
         }
 
         [Fact]
+        public void StencilsAreListedOnAFirstRunWithoutTheDataFolder()
+        {
+            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TestEnvironment.Root, "first-run"));
+
+            try
+            {
+                Assert.Empty(StencilNames());
+                Assert.True(File.Exists(ObnorioPreferenceManager.FileName));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            }
+        }
+
+        [Fact]
         public void OpeningAnUnknownStencilThrows()
         {
             Assert.Throws<UnknownStencilNameException>(() => m_facade.Initialize((IStencilEditor)new Editor { StencilName = "None" }));
@@ -204,6 +221,7 @@ namespace Obnorio.Tests
             Assert.Equal("http://tfs01:8080", TfsUtility.FormatServerName("tfs01"));
             Assert.Equal("http://tfs01:9090", TfsUtility.FormatServerName("tfs01:9090"));
             Assert.Equal("http://tfs01:9090", TfsUtility.FormatServerName("http://tfs01:9090"));
+            Assert.Equal("https://tfs01:8443", TfsUtility.FormatServerName("https://tfs01:8443"));
             Assert.Throws<InvalidOperationException>(() => TfsUtility.FormatServerName("tfs01:abc"));
         }
 

@@ -49,14 +49,15 @@ namespace Com.Dordaren.Common
         protected string Read(RegistryHiveEnum hive, string subkey, string key)
         {
             RegistryKey registryHive = ResolveHive(hive);
-            RegistryKey registryKey = registryHive.OpenSubKey(subkey);
-
-            if (registryKey == null)
+            using (RegistryKey registryKey = registryHive.OpenSubKey(subkey))
             {
-                return null;
-            }
+                if (registryKey == null)
+                {
+                    return null;
+                }
 
-            return (string)registryKey.GetValue(key.ToUpper());
+                return (string)registryKey.GetValue(key.ToUpper());
+            }
         }
 
         protected bool Write(RegistryHiveEnum hive, string subkey, string key, object value)
@@ -64,9 +65,11 @@ namespace Com.Dordaren.Common
             RegistryKey registryHive = ResolveHive(hive);
             // CreateSubKey opens the key or creates it, so a write never fails because the key is
             // missing.
-            RegistryKey registryKey = registryHive.CreateSubKey(subkey);
-            // The value name is upper-cased so that Read finds it.
-            registryKey.SetValue(key.ToUpper(), value);
+            using (RegistryKey registryKey = registryHive.CreateSubKey(subkey))
+            {
+                // The value name is upper-cased so that Read finds it.
+                registryKey.SetValue(key.ToUpper(), value);
+            }
 
             return true;
         }
@@ -74,12 +77,13 @@ namespace Com.Dordaren.Common
         protected bool DeleteKey(RegistryHiveEnum hive, string subkey, string key)
         {
             RegistryKey registryHive = ResolveHive(hive);
-            RegistryKey registryKey = registryHive.CreateSubKey(subkey);
+            using (RegistryKey registryKey = registryHive.OpenSubKey(subkey, true))
+            {
+                if (registryKey == null) return true;
 
-            if (registryKey == null) return true;
-
-            // The name is not upper-cased here, unlike in Write.
-            registryKey.DeleteValue(key);
+                // The name is not upper-cased here, unlike in Write.
+                registryKey.DeleteValue(key, false);
+            }
 
             return true;
         }
