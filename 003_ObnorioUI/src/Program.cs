@@ -31,8 +31,8 @@ namespace Obnorio.UI
         {
             System.Exception innerException = e.Exception.InnerException;
 
-            // Only a TypeLoadException two levels down mentioning CodeMarkerEvent is logged; every
-            // other exception is silently swallowed here.
+            // A TypeLoadException two levels down mentioning CodeMarkerEvent is only logged; every
+            // other exception is shown to the user.
             if (innerException != null && innerException.InnerException is System.TypeLoadException)
             {
                 System.TypeLoadException typeLoadException = innerException.InnerException as System.TypeLoadException;
@@ -40,8 +40,11 @@ namespace Obnorio.UI
                 if (typeLoadException.Message != null && typeLoadException.Message.Contains("CodeMarkerEvent"))
                 {
                     System.Console.WriteLine("Caught code marker event.");               
+                    return;
                 }
             }
+
+            MessageBox.Show(e.Exception.ToString());
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
     {
         public string ServerItem { get; internal set; }
 
-        internal ItemType ItemType { get; set; }
+        public ItemType ItemType { get; internal set; }
     }
 
     public class ItemSet
@@ -195,6 +195,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string GetLocalItemForServerItem(string serverItem)
         {
             return m_info.ToLocalItem(serverItem);
+        }
+
+        public string GetServerItemForLocalItem(string localItem)
+        {
+            return m_info.ToServerItem(localItem);
         }
 
         public PendingChange[] GetPendingChanges(string item, RecursionType recursion)

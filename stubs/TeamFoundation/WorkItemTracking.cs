@@ -1,6 +1,7 @@
 // Stand-in for the Team Foundation work item tracking client
 // (Microsoft.TeamFoundation.WorkItemTracking.Client): projects, work item types, field definitions
-// and work items of the stand-in store; Save writes a work item back to the store.
+// and work items of the stand-in store; Save writes a work item back to the store, refusing a
+// related link to itself or to a missing work item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -329,6 +330,16 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                 Id = project.ParentNode.SelectNodes("Project/WorkItem").Cast<XmlElement>()
                     .Select(item => int.Parse(item.GetAttribute("id"), CultureInfo.InvariantCulture))
                     .DefaultIfEmpty(0).Max() + 1;
+            }
+
+            // As on a server, a related link must lead to another work item that exists.
+            foreach (RelatedLink link in Links.OfType<RelatedLink>())
+            {
+                if (link.RelatedWorkItemId == Id ||
+                    project.ParentNode.SelectSingleNode(string.Format("Project/WorkItem[@id='{0}']", link.RelatedWorkItemId)) == null)
+                {
+                    throw new InvalidOperationException(string.Format("Work item {0} cannot be linked to work item {1}.", Id, link.RelatedWorkItemId));
+                }
             }
 
             XmlElement element = project.SelectSingleNode(string.Format("WorkItem[@id='{0}']", Id)) as XmlElement;

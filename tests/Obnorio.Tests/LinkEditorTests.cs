@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -42,6 +43,45 @@ namespace Obnorio.Tests
             string workItem1 = Regex.Match(TestEnvironment.ReadStore(), "<WorkItem id=\"1\".*?</WorkItem>", RegexOptions.Singleline).Value;
             Assert.Equal(new[] { "2", "3" },
                 Regex.Matches(workItem1, "<RelatedLink id=\"(\\d+)\"").Cast<Match>().Select(link => link.Groups[1].Value));
+        }
+
+        [Fact]
+        public void AfterAFailedSaveATargetRemovedFromTheListIsNotLinked()
+        {
+            TestEnvironment.Prepare();
+
+            using (LinkEditor editor = new LinkEditor())
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                int errorsShown = 0;
+                timer.Tick += delegate
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form != editor).ToList())
+                    {
+                        errorsShown++;
+                        box.Close();
+                    }
+                };
+                timer.Start();
+
+                editor.FromWorkItem = Load(2);
+                editor.AddLinkTarget(Load(3));
+                editor.AddLinkTarget(Load(1));
+                File.WriteAllText(TestEnvironment.Store, Regex.Replace(TestEnvironment.ReadStore(), "<WorkItem id='3'.*?</WorkItem>", ""));
+                editor.Show();
+                Find<Button>(editor, "Save Links").PerformClick();
+                Assert.Equal(1, errorsShown);
+                Assert.Equal(DialogResult.None, editor.DialogResult);
+
+                Find<ListBox>(editor).SelectedIndex = 0;
+                Find<Button>(editor, "Remove").PerformClick();
+                Find<Button>(editor, "Save Links").PerformClick();
+                Assert.Equal(DialogResult.OK, editor.DialogResult);
+            }
+
+            string workItem2 = Regex.Match(TestEnvironment.ReadStore(), "<WorkItem id=\"2\".*?</WorkItem>", RegexOptions.Singleline).Value;
+            Assert.Equal(new[] { "1" },
+                Regex.Matches(workItem2, "<RelatedLink id=\"(\\d+)\"").Cast<Match>().Select(link => link.Groups[1].Value));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace Obnorio.Tests
         public static readonly string Store = Path.Combine(Root, "store.xml");
 
         public const string Items =
-            "<Item path='$/Alpha/src' type='Folder' /><Item path='$/Alpha/src/a.cs' /><Item path='$/Alpha/src/b.cs' />" +
+            "<Item path='$/Alpha/src' type='Folder' /><Item path='$/Alpha/src/sub' type='Folder' /><Item path='$/Alpha/src/a.cs' /><Item path='$/Alpha/src/b.cs' />" +
             "<Item path='$/Alpha/src/old.cs' deleted='true' /><Item path='$/Alpha/lib/c.cs' />" +
             "<PendingChange workspace='ws1' path='$/Alpha/src/a.cs' change='Edit, Rename' />" +
             "<PendingChange workspace='ws1' path='$/Alpha/lib/c.cs' change='Add' />" +

@@ -88,6 +88,8 @@ namespace Obnorio.Tests
             Assert.Equal("NoChanges", status["b.cs"]);
             Assert.Equal("NoChanges", status["old.cs"]);
             Assert.False(status.ContainsKey("c.cs"));
+            Assert.False(status.ContainsKey("src"));
+            Assert.Equal("Directory", response.SelectSingleNode("FileSystemItem/FileSystemItem[@Name='sub']/@ItemType").Value);
         }
 
         [Fact]

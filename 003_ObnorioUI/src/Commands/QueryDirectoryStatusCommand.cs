@@ -75,9 +75,14 @@ namespace Obnorio.UI.Commands
             parentElement.SetAttribute("Name", ".");
 
             xmldoc.DocumentElement.AppendChild(parentElement);
+
+            string queriedServerItem = workspace.GetServerItemForLocalItem(firstFolder);
             
             foreach (Item item in items.Items)
             {
+                // The one-level query returns the queried folder too; the "." element stands for it.
+                if (string.Compare(item.ServerItem, queriedServerItem, true) == 0) continue;
+
                 var matchedChange = this.FindPendingChange(changes, item);
 
                 if (matchedChange == null)
@@ -99,7 +104,7 @@ namespace Obnorio.UI.Commands
             Item item)
         {
             var element = parentElement.OwnerDocument.CreateElement("FileSystemItem");
-            element.SetAttribute("ItemType", "File");
+            element.SetAttribute("ItemType", item.ItemType == ItemType.Folder ? "Directory" : "File");
             // The name comes from the pending change, not the local path, so renamed or added
             // items show their changed name.
             element.SetAttribute("Name", change.FileName);
@@ -127,7 +132,7 @@ namespace Obnorio.UI.Commands
             var fileName = new FileInfo(localPath).Name;
 
             var element = parentElement.OwnerDocument.CreateElement("FileSystemItem");
-            element.SetAttribute("ItemType", "File");
+            element.SetAttribute("ItemType", item.ItemType == ItemType.Folder ? "Directory" : "File");
             element.SetAttribute("Name", fileName);
 
             parentElement.AppendChild(element);

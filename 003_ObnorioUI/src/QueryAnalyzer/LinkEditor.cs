@@ -187,19 +187,34 @@ namespace Obnorio.UI.QueryAnalyzer
             // message.
             if (FromWorkItem != null && m_listToWorkItems.Items.Count > 0)
             {
+                List<Link> newLinks = new List<Link>();
+
                 foreach (WorkItemWrapper wiw in m_listToWorkItems.Items)
                 {
                     // Skipping targets that already have a related link keeps repeated saves from
-                    // adding a second link to the same id.
-                    if (!IsLinkedToWorkItem(FromWorkItem, wiw.Item.Id))
+                    // adding a second link to the same id; the source is never linked to itself.
+                    if (wiw.Item.Id != FromWorkItem.Id && !IsLinkedToWorkItem(FromWorkItem, wiw.Item.Id))
                     {
-                        FromWorkItem.Links.Add(new RelatedLink(wiw.Item.Id));
+                        RelatedLink link = new RelatedLink(wiw.Item.Id);
+                        FromWorkItem.Links.Add(link);
+                        newLinks.Add(link);
                     }
                 }
                 // All new links go out in one Save call. If it throws, DialogResult is not set,
-                // the dialog stays open and the click handler shows the exception, but the links
-                // already added to the source remain on it.
-                FromWorkItem.Save();
+                // the dialog stays open and the click handler shows the exception, and the new
+                // links are taken off the source again, so the next save has only the listed ones.
+                try
+                {
+                    FromWorkItem.Save();
+                }
+                catch
+                {
+                    foreach (Link link in newLinks)
+                    {
+                        FromWorkItem.Links.Remove(link);
+                    }
+                    throw;
+                }
                 // DialogResult is set before Close so a caller of ShowDialog receives OK only
                 // after a Save call that did not throw.
                 DialogResult = DialogResult.OK;
