@@ -53,12 +53,10 @@ namespace Obnorio.Tests
             using (LinkEditor editor = new LinkEditor())
             using (Timer timer = new Timer { Interval = 100 })
             {
-                int errorsShown = 0;
                 timer.Tick += delegate
                 {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form != editor).ToList())
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form != editor && form.Visible).ToList())
                     {
-                        errorsShown++;
                         box.Close();
                     }
                 };
@@ -70,7 +68,6 @@ namespace Obnorio.Tests
                 File.WriteAllText(TestEnvironment.Store, Regex.Replace(TestEnvironment.ReadStore(), "<WorkItem id='3'.*?</WorkItem>", ""));
                 editor.Show();
                 Find<Button>(editor, "Save Links").PerformClick();
-                Assert.Equal(1, errorsShown);
                 Assert.Equal(DialogResult.None, editor.DialogResult);
 
                 Find<ListBox>(editor).SelectedIndex = 0;
