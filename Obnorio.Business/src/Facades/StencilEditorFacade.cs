@@ -115,9 +115,9 @@ namespace Obnorio.Business.Facades
         }
 
         /// <summary>
-        /// Initializes the <see cref="T:System.Void"/> editor.
-        /// <param name="editor">The <see cref="T:editor"/> editor.</param>
+        /// Initializes the editor; with fieldRefreshOnly, only its lists are filled again.
         /// </summary>
+        /// <param name="editor">The <see cref="T:IStencilEditor"/> editor.</param>
         public void Initialize(IStencilEditor editor, bool fieldRefreshOnly)
         {
             if (editor == null)
@@ -167,7 +167,7 @@ namespace Obnorio.Business.Facades
             string currentValue = string.Empty;
             string currentKey = string.Empty;
 
-            string byServerName = serverName.ToLower();
+            string lowerServerName = serverName.ToLower();
             foreach (KeyValuePair<string, string> currentPair in servers)
             {
                 if (currentPair.Value != null)
@@ -188,7 +188,7 @@ namespace Obnorio.Business.Facades
                     currentKey = currentPair.Key;
                 }
 
-                if (currentValue == byServerName || currentKey == byServerName)
+                if (currentValue == lowerServerName || currentKey == lowerServerName)
                 {
                     retVal = true;
                     break;

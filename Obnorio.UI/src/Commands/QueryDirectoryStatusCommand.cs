@@ -125,10 +125,10 @@ namespace Obnorio.UI.Commands
             valueElement.SetAttribute("Value", changeType);
         }
 
-        private void WriteFileSystemItemNoChanges(XmlElement parentElement, Item item, Workspace wrkspce)
+        private void WriteFileSystemItemNoChanges(XmlElement parentElement, Item item, Workspace workspace)
         {
             // The server item is mapped to its local path only to take the bare file name.
-            var localPath = wrkspce.GetLocalItemForServerItem(item.ServerItem);
+            var localPath = workspace.GetLocalItemForServerItem(item.ServerItem);
             var fileName = new FileInfo(localPath).Name;
 
             var element = parentElement.OwnerDocument.CreateElement("FileSystemItem");
@@ -178,8 +178,7 @@ namespace Obnorio.UI.Commands
             // gives the same response name within that encoding.
             string responseFilename = string.Format("{0}.response.xml",
                                          ObnorioSourceControlFacade.ConvertByteArrayToString(ObnorioSourceControlFacade.GetMD5HashForString(folderName, Encoding.Default)));
-            string finalPath = Path.Combine(requestFileInfo.DirectoryName, responseFilename);
-            return finalPath;
+            return Path.Combine(requestFileInfo.DirectoryName, responseFilename);
         }
 
         private string GetFirstFolder()
