@@ -135,8 +135,7 @@ namespace Obnorio.Business
                 list.Add(stencil.Name, stencil);
             }
 
-            List<Stencil> returnValue = new List<Stencil>(list.Values);
-            return returnValue;
+            return new List<Stencil>(list.Values);
         }
 
         /// <summary>

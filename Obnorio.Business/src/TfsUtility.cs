@@ -232,9 +232,6 @@ namespace Obnorio.Business
             NodeInfo[] nodes =
                 structureService.ListStructures(projectInfo.Uri);
 
-            // The counter tracks the loop position so nodes[i] is the same entry as info.
-            int i = 0;
-
             // Only the first structure of the requested type is used; null is returned when the
             // project has none.
             foreach (NodeInfo info in nodes)
@@ -242,13 +239,9 @@ namespace Obnorio.Business
                 if (info.StructureType == structureType)
                 {
                     System.Xml.XmlElement e =
-                        structureService.GetNodesXml(new string[] { nodes[i].Uri }, true);
+                        structureService.GetNodesXml(new string[] { info.Uri }, true);
 
                     return ConvertToStructureNodeList(projectName, e);
-                }
-                else
-                {
-                    i++;
                 }
             }
 

@@ -35,8 +35,7 @@ namespace Obnorio.Business.Facades
 
             // Only the first work item type of the stencil is used; a stencil with no types throws
             // ArgumentOutOfRangeException here.
-            WorkItem workItem = stencil.CreateWorkItem(tfs.GetTeamProject(stencil.TeamProjectName), stencil.WorkItemTypes[0]);
-            return workItem;
+            return stencil.CreateWorkItem(tfs.GetTeamProject(stencil.TeamProjectName), stencil.WorkItemTypes[0]);
         }
     }
 }
